@@ -9,7 +9,6 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
-using System.Xml;
 using AppServerBridge.ServiceReference;
 
 namespace AppServer
@@ -152,12 +151,6 @@ namespace AppServer
     class ObjectArraySerializer : DataContractSerializerOperationBehavior
     {
         public ObjectArraySerializer(OperationDescription operation) : base(operation) { }
-
-        public override XmlObjectSerializer CreateSerializer(Type type, XmlDictionaryString name, XmlDictionaryString ns, IList<Type> knownTypes)
-        {
-            knownTypes.Add(typeof(object[]));
-            return base.CreateSerializer(type, name, ns, knownTypes);
-        }
 
         public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
         {

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using AppServerBridge;
 
 namespace AppServerBridge.Tests
 {
