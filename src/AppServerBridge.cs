@@ -594,12 +594,13 @@ namespace AppServerBridge
         #region IAppServerProxy Members
         /// <summary>
         /// The arguments are passed unchanged to ServiceWrapper and stored for reconnects. The
-        /// earlier channel is replaced without being closed here.
+        /// earlier channel, if any, is released through Dispose before it is replaced.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
+            this.Dispose();
             var _host = new ServiceWrapper<IAppServerService>(valueA, valueB);
             this.com = _host.Channel;
         }
@@ -610,7 +611,8 @@ namespace AppServerBridge
 
         /// <summary>
         /// A faulted channel must be aborted because Close on it would throw. Any other state is
-        /// closed normally. The cast assumes the channel object also implements IClientChannel.
+        /// closed normally, and aborted when Close fails on a lost connection. The cast assumes the
+        /// channel object also implements IClientChannel.
         /// </summary>
         public void Dispose()
         {
@@ -623,7 +625,14 @@ namespace AppServerBridge
             }
             else
             {
-                ((IClientChannel)com).Close();
+                try
+                {
+                    ((IClientChannel)com).Close();
+                }
+                catch (CommunicationException)
+                {
+                    ((IClientChannel)com).Abort();
+                }
             }
         }
     }

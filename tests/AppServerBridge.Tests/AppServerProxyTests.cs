@@ -131,6 +131,19 @@ namespace AppServerBridge.Tests
     public class ReconnectTests
     {
         [Fact]
+        public void Set_AppserverAgain_ClosesTheEarlierSession()
+        {
+            using var server = new StandIn();
+            var proxy = new AppServerProxy();
+            for (int i = 0; i < 11; i++)
+            {
+                proxy.Set_Appserver("localhost", server.Port);
+                proxy.ProgramLogin(new object[] { StandIn.User, StandIn.Password }, out object dataOut, out _);
+                Assert.Equal(new object[] { StandIn.User }, dataOut);
+            }
+        }
+
+        [Fact]
         public void LostConnection_RebuildsChannelLogsInAgainAndRetries()
         {
             using var server = new StandIn();
