@@ -78,8 +78,7 @@ namespace AppServerBridge
             try
             {
                 // A null result becomes DBNull.Value so the COM client receives an empty variant.
-                Object objReturn = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return objReturn ?? DBNull.Value;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -91,14 +90,12 @@ namespace AppServerBridge
                 // so a second failure reaches the COM client as the raw .NET exception, not as a
                 // COMException.
                 this.InicializaServer();
-                Object objReturn = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return objReturn ?? DBNull.Value;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (System.TimeoutException timeOutException)
             {
                 this.InicializaServer();
-                Object objReturn = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return objReturn ?? DBNull.Value;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (System.Exception e)
             {
@@ -403,8 +400,7 @@ namespace AppServerBridge
         {
             try
             {
-                DateTime func_return = com.BuscarFechaServidor();
-                return func_return;
+                return com.BuscarFechaServidor();
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -480,8 +476,7 @@ namespace AppServerBridge
             try
             {
                 Object[] objParams = (Object[])pDataIN;
-                int func_return = com.GenerarRMT(objParams);
-                return func_return;
+                return com.GenerarRMT(objParams);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -601,8 +596,7 @@ namespace AppServerBridge
             this.g_valueA = valueA;
             this.g_valueB = valueB;
             this.Dispose();
-            var _host = new ServiceWrapper<IAppServerService>(valueA, valueB);
-            this.com = _host.Channel;
+            this.com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
         }
         #endregion
 
