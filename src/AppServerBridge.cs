@@ -324,7 +324,7 @@ namespace AppServerBridge
 
                 int func_return = com.ProgramLogin(objParams, out pDataOut, out p_txtError);
 
-                p_data_out = (Object)pDataOut;
+                p_data_out = pDataOut;
 
                 return func_return;
             }
@@ -334,14 +334,14 @@ namespace AppServerBridge
             }
             catch (System.ServiceModel.CommunicationException communicationException)
             {
-                p_data_out = (Object)0;
+                p_data_out = 0;
                 p_txtError = communicationException.Message;
 
                 return 0;
             }
             catch (System.TimeoutException timeOutException)
             {
-                p_data_out = (Object)0;
+                p_data_out = 0;
                 p_txtError = timeOutException.Message;
                 return 0;
             }
@@ -375,7 +375,7 @@ namespace AppServerBridge
                 Object[] pDataOut;
 
                 int func_return = com.Generic(objParams, out pDataOut);
-                pDataOUT = (Object)pDataOut;
+                pDataOUT = pDataOut;
                 return func_return;
             }
             catch (System.ServiceModel.FaultException e)
@@ -452,7 +452,7 @@ namespace AppServerBridge
                 Object[] pDataOut;
                 com.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOut);
 
-                pDataOUT = (Object)pDataOut;
+                pDataOUT = pDataOut;
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -530,7 +530,7 @@ namespace AppServerBridge
                 Object[] pDataOut;
                 int func_return = com.EjecutarSQL(objParams, out pDataOut, out pStError);
 
-                pDataOUT = (Object)pDataOut;
+                pDataOUT = pDataOut;
 
                 return func_return;
             }
@@ -545,7 +545,7 @@ namespace AppServerBridge
                 Object[] pDataOut;
                 int func_return = com.EjecutarSQL(objParams, out pDataOut, out pStError);
 
-                pDataOUT = (Object)pDataOut;
+                pDataOUT = pDataOut;
 
                 return func_return;
             }
@@ -556,7 +556,7 @@ namespace AppServerBridge
                 Object[] pDataOut;
                 int func_return = com.EjecutarSQL(objParams, out pDataOut, out pStError);
 
-                pDataOUT = (Object)pDataOut;
+                pDataOUT = pDataOut;
 
                 return func_return;
             }
