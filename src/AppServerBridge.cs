@@ -19,7 +19,7 @@ namespace AppServerBridge
          /// Must be called before any other member, because it creates the channel that every call
          /// uses.
          /// </summary>
-         void Set_Appserver(string valueA, string valueB);
+         void Set_Appserver(string host, string port);
          int ProgramLogin(Object p_data_in, out Object p_data_out, out String p_txtError);
 
          int Generic(Object pDataIN, out Object pDataOUT);
@@ -67,8 +67,8 @@ namespace AppServerBridge
         /// <summary>
         /// These are the last endpoint arguments, kept for InicializaServer to rebuild the channel.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         public AppServerProxy()
         {}
@@ -575,7 +575,7 @@ namespace AppServerBridge
         /// </summary>
         private void InicializaServer() 
         {
-            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            this.Set_Appserver(this.g_host, this.g_port);
          
             // This call goes through the public ProgramLogin, which catches communication and
             // timeout errors itself and returns 0. So a reconnect whose login fails on the network
@@ -591,12 +591,12 @@ namespace AppServerBridge
         /// The arguments are passed unchanged to ServiceWrapper and stored for reconnects. The
         /// earlier channel, if any, is released through Dispose before it is replaced.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_host = host;
+            this.g_port = port;
             this.Dispose();
-            this.com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+            this.com = new ServiceWrapper<IAppServerService>(host, port).Channel;
         }
         #endregion
 
