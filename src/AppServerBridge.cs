@@ -119,7 +119,7 @@ namespace AppServerBridge
             }
             Object[] objParams;
             // The DBNull test is redundant, since DBNull has already been replaced above.
-            if (((Params is Object[]) && !(Params is DBNull)))
+            if (Params is Object[] && !(Params is DBNull))
             {
                 objParams = (Object[])Params;
             }
@@ -167,7 +167,7 @@ namespace AppServerBridge
             Object[] objParams;
             // Anything other than DBNull must already be an object array. A scalar fails the cast,
             // and that happens outside the try, so the error reaches the client uncaught.
-            if ((!(Data is DBNull)))
+            if (!(Data is DBNull))
             {
                 objParams = (Object[])Data;
             }
@@ -359,7 +359,7 @@ namespace AppServerBridge
 
             // DBNull is sent as [""]. Any other value must be an object array, and this cast sits
             // outside the try.
-            if ((pDataIN is DBNull))
+            if (pDataIN is DBNull)
             {
                 objParams = new Object[1];
                 objParams[0] = "";
